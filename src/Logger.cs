@@ -41,6 +41,7 @@ namespace AlriRo
         static Logger()
         {
             FileSizeLimit = 5000000;
+            SetDebugLevel();
         }
 
         /// <summary>
