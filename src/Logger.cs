@@ -209,15 +209,15 @@ namespace AlriRo
         public static void LogTempFileCreate(string tempFilePath)
         {
             string message = string.Format("Created temp file \"{0}\"", tempFilePath);
-            // A skip of 2 passes over both this method and the LogMessage overload, so the
+            // A skip of 1 passes over this method (LogMessage skips its own frame), so the
             // reported source is the caller of LogTempFileCreate.
-            LogMessage(LoggingLevels.Verbose, message, 2);
+            LogMessage(LoggingLevels.Verbose, message, 1);
         }
 
         public static void LogTempFileDelete(string tempFilePath)
         {
             string message = string.Format("Deleted temp file \"{0}\"", tempFilePath);
-            LogMessage(LoggingLevels.Verbose, message, 2);
+            LogMessage(LoggingLevels.Verbose, message, 1);
         }
 
         public static void LogTrapezeMessage(LoggingLevels level, string trapezeMessage)
