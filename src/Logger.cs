@@ -7,8 +7,8 @@ using System.Diagnostics;
 namespace AlriRo
 {
     /// <summary>
-    /// Static, process-wide logger. Nothing here locks, so the writer, the size counter and the
-    /// ring buffer are shared by every thread without synchronization.
+    /// Static, process-wide logger. The writer, the size counter and the ring buffer are shared by
+    /// every thread, so they are used only under _fileLock.
     /// </summary>
     public abstract class Logger
     {
@@ -23,6 +23,7 @@ namespace AlriRo
         private static int _daysToKeep = 7;
 
         private static StreamWriter _streamWriter = null;
+        private static readonly object _fileLock = new object();
 
         /// <summary>
         /// Ring buffer of the last ten lines that were too verbose to write. They are flushed ahead
@@ -103,26 +104,29 @@ namespace AlriRo
 
         public static void CloseLogFile()
         {
-            if (_streamWriter == null)
+            lock (_fileLock)
             {
-                return;
-            }
+                if (_streamWriter == null)
+                {
+                    return;
+                }
 
-            try
-            {
-                // The state is reset before Close, so even if Close throws, the next write opens a
-                // fresh file instead of reusing a broken writer.
-                CurrentLogFilePath = "";
-                _expiryTime = null;
-                _bytesLogged = 0;
-                _streamWriter.Close();
-                _streamWriter.Dispose();
-                _streamWriter = null;
-            }
-            catch (Exception)
-            {
-                // either the writer was already closed/disposed, or else we have a real problem;
-                // either way, nothing to be done
+                try
+                {
+                    // The state is reset before Close, so even if Close throws, the next write opens a
+                    // fresh file instead of reusing a broken writer.
+                    CurrentLogFilePath = "";
+                    _expiryTime = null;
+                    _bytesLogged = 0;
+                    _streamWriter.Close();
+                    _streamWriter.Dispose();
+                    _streamWriter = null;
+                }
+                catch (Exception)
+                {
+                    // either the writer was already closed/disposed, or else we have a real problem;
+                    // either way, nothing to be done
+                }
             }
         }
 
@@ -373,25 +377,28 @@ namespace AlriRo
 
         private static void LogToFile(LoggingLevels level, string message, string filePath, int lineNo)
         {
-            // A line above the threshold is not lost. It goes to the ring buffer and may show up
-            // later as context.
-            if (level > LoggingLevel)
+            lock (_fileLock)
             {
-                AddToAnticipationBuffer(level, message, filePath, lineNo);
-                return;
-            }
+                // A line above the threshold is not lost. It goes to the ring buffer and may show up
+                // later as context.
+                if (level > LoggingLevel)
+                {
+                    AddToAnticipationBuffer(level, message, filePath, lineNo);
+                    return;
+                }
 
-            // The file is checked before writing, so a new file starts at midnight or near the
-            // size limit.
-            if (!LogFileIsValid())
-            {
-                GetLogFile();
+                // The file is checked before writing, so a new file starts at midnight or near the
+                // size limit.
+                if (!LogFileIsValid())
+                {
+                    GetLogFile();
+                }
+                string logLine = CreateLogLine(level, message, filePath, lineNo);
+                // Buffered context comes first so that it appears in order before the triggering line.
+                // Only the final Write flushes.
+                WriteAnticipationBuffer();
+                Write(logLine);
             }
-            string logLine = CreateLogLine(level, message, filePath, lineNo);
-            // Buffered context comes first so that it appears in order before the triggering line.
-            // Only the final Write flushes.
-            WriteAnticipationBuffer();
-            Write(logLine);
         }
 
         private static void Write(string logLine, bool flush = true)

@@ -71,6 +71,21 @@ namespace AlriRo.Tests
             Assert.Matches("^I:" + Stamp + @"\*\*\*   Program: ", lines[1]);
             Assert.Matches("^I:" + Stamp + @"\*\*\*   Process \d+, ", lines[2]);
             Assert.Matches("^W:" + Stamp + "first\u00B6second" + Source(line) + "$", lines[4]);
+
+            // Lines logged from several threads at once all reach one file, each whole.
+            var threads = Enumerable.Range(0, 4).Select(t => new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 2000; i++)
+                {
+                    Logger.LogMessage(LoggingLevels.Warning, "thread " + t);
+                }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            lines = ReadLog();
+            Assert.Equal(3 + 1 + 4 * 2000, lines.Length);
+            Assert.Contains("Ant: too verbose", lines[3]);
+            Assert.All(lines.Skip(4), l => Assert.Matches("^W:" + Stamp + @"thread \d on line \d+ in LoggerTests.cs$", l));
         }
 
         [Fact]
