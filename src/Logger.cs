@@ -29,8 +29,8 @@ namespace AlriRo
         /// Ring buffer of the last ten lines that were too verbose to write. They are flushed ahead
         /// of the next line that does get written, so it arrives with some context.
         /// </summary>
-        private static readonly string[] AntLines = new string[10];
-        private static int _antCount = 0;
+        private static readonly string[] _anticipationLines = new string[10];
+        private static int _anticipationCount = 0;
 
         private static DateTime? _expiryTime;
         /// <summary>
@@ -413,18 +413,18 @@ namespace AlriRo
 
         private static void WriteAnticipationBuffer()
         {
-            int linesToWrite = Math.Min(_antCount, AntLines.Length);
-            // Once the buffer has wrapped, the oldest entry sits at _antCount % 10. For example,
-            // with 13 buffered lines the output starts at slot 3 and runs 3..9 then 0..2.
-            int startLine = _antCount >= AntLines.Length ? _antCount % AntLines.Length : 0;
+            int linesToWrite = Math.Min(_anticipationCount, _anticipationLines.Length);
+            // Once the buffer has wrapped, the oldest entry sits at _anticipationCount % 10. For
+            // example, with 13 buffered lines the output starts at slot 3 and runs 3..9 then 0..2.
+            int startLine = _anticipationCount >= _anticipationLines.Length ? _anticipationCount % _anticipationLines.Length : 0;
             for (int i = 0; i < linesToWrite; i++)
             {
-                int nextLine = (startLine + i) % AntLines.Length;
-                Write(AntLines[nextLine], false);
+                int nextLine = (startLine + i) % _anticipationLines.Length;
+                Write(_anticipationLines[nextLine], false);
             }
             // The buffer is emptied only by resetting the count. Old slot contents are simply
             // overwritten later.
-            _antCount = 0;
+            _anticipationCount = 0;
         }
 
         private static void GetLogFile()
@@ -545,7 +545,7 @@ namespace AlriRo
             string logLine = CreateLogLine(level, "Ant: " + message, filePath, lineNo);
             // The count keeps growing past 10. The modulo picks the slot, so the newest line
             // overwrites the oldest.
-            AntLines[_antCount++ % AntLines.Length] = logLine;
+            _anticipationLines[_anticipationCount++ % _anticipationLines.Length] = logLine;
         }
 
         private static string GetLogsDirectory()
