@@ -226,12 +226,12 @@ namespace AlriRo
 
         public static void LogTrapezeMessage(LoggingLevels level, string trapezeMessage)
         {
-            string trapezePattern = string.Format(":TPZ: {0}", trapezeMessage);
+            string trapezeText = string.Format(":TPZ: {0}", trapezeMessage);
             // There is no source reference and no alert. Console output still depends on
             // VsOutputEnabled.
-            LogToFile(level, trapezePattern, null, 0);
+            LogToFile(level, trapezeText, null, 0);
 
-            LogToConsole(level, trapezePattern, null, 0);
+            LogToConsole(level, trapezeText, null, 0);
         }
 
         public static string LevelToName(LoggingLevels level)
@@ -527,11 +527,11 @@ namespace AlriRo
 
         private static bool LogFileIsCloseToSizeLimit()
         {
-            // write out a little bit less than the limit so a last_line_at_size message can be written without the log exceeding the limit.
-            const int sizeOfSizeLimitat_lineMessage = 1000; 
+            // write out a little bit less than the limit so a size limit message can be written without the log exceeding the limit.
+            const int sizeOfSizeLimitMessage = 1000;
             // The rollover happens 1000 bytes early. With the default limit, a new file starts
             // once the count reaches 4,999,000 bytes.
-            return _bytesLogged + sizeOfSizeLimitat_lineMessage >= FileSizeLimit;
+            return _bytesLogged + sizeOfSizeLimitMessage >= FileSizeLimit;
         }
 
         private static void AddToAnticipationBuffer(LoggingLevels level, string message, string filePath, int lineNo)
