@@ -449,9 +449,8 @@ namespace AlriRo
             CurrentLogFilePath = Path.Combine(folderPath, fileName);
             // append:false is fine because the generated name is expected to be new. A name
             // collision would truncate that file.
-            var writer = new StreamWriter(CurrentLogFilePath, append: false);
-            writer.AutoFlush = false; // we need out entire log lines. If we write out partial ones, what should we do if the log is aborted in the middle?
-            _streamWriter = writer;
+            _streamWriter = new StreamWriter(CurrentLogFilePath, append: false);
+            _streamWriter.AutoFlush = false; // we need out entire log lines. If we write out partial ones, what should we do if the log is aborted in the middle?
             // The expiry is the next local midnight, not 24 hours after opening.
             _expiryTime = DateTime.Today.AddDays(1);
 
